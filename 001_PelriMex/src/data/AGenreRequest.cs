@@ -1,0 +1,11 @@
+namespace PelriMex.data
+{
+    /// <summary>
+	/// ジャンルリクエスト
+	/// 
+	/// [POST] /genres
+	/// </summary>
+    public class AGenreRequest : ARequest
+    {
+    }
+}

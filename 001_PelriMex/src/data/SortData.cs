@@ -1,0 +1,9 @@
+namespace PelriMex.data
+{
+	public class SortData : NotifyData
+	{
+		public string name { get; set; }
+		public string sortBy { get; set; }
+		public bool sortDesc { get; set; }
+	}
+}

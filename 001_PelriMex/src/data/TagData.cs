@@ -1,0 +1,10 @@
+namespace PelriMex.data
+{
+	/**
+	 * タグ
+	 */
+	public class TagData : NotifyData
+	{
+		public string name { get; set; }
+	}
+}
