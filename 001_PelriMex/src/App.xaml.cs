@@ -21,7 +21,7 @@ namespace PelriMex
         public const string MSG_FCM_TOKEN = "MSG_FCM_TOKEN";
         public const string MSG_LINK = "MSG_LINK";
 
-        protected const string BASE_URL = "https://app.dmvtokyo.example/";
+        protected static readonly string BASE_URL = Environment.GetEnvironmentVariable("PELRIMEX_BASE_URL") ?? "https://app.dmvtokyo.example/";
         protected string mTermsUrl = "terms-elnenor.html";
 
         protected UserData mUserData;
@@ -182,7 +182,7 @@ namespace PelriMex
                     if (res.status == "OK")
                     {
                         await PopupControl.InfoAlert("登録成功", "QRコード登録に成功しました。");
-                        await Self.CurrentMainPage.NavigateToHome();
+                        if (Self.CurrentMainPage != null) await Self.CurrentMainPage.NavigateToHome();
                         return true;
                     }
                 }

@@ -63,7 +63,7 @@ namespace PelriMex.page
 			await PopupControl.OkCancelAlert(title, message, ok, ng);
 
 			string uuid = AEnv.Self.getString("env_key_uuid","");
-			AAuthResponse response = await AApi.Self.Auth(uuid);
+			AAuthResponse response = await AApi.Self.Auth(uuid, 0);
 			// A response with status OK but is_moving not 0 leaves the offline icon in place and
 			// shows no toast.
 			if (response.status == "OK")
@@ -96,7 +96,7 @@ namespace PelriMex.page
 			// icon.
 			if (App.Self.IsOffline && this.ToolbarItems!= null && mOffline == null)
 			{
-				var MaterialFontFamily = (string)(OnPlatform<string>)Application.Current.Resources["MaterialFontFamily"];
+				var MaterialFontFamily = (string)(OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["MaterialFontFamily"];
 				mOffline = new ToolbarItem();	// ツールバー
 				mOffline.IconImageSource = new FontImageSource() { FontFamily = MaterialFontFamily, Glyph = "\uDB80\uDD5B" };
 				mOffline.Clicked += OnClickedOffline;
@@ -112,8 +112,8 @@ namespace PelriMex.page
 			var insets = On<Xamarin.Forms.PlatformConfiguration.iOS>().SafeAreaInsets();
 			// Bottom margin variant keeps left, right and bottom insets but zeroes the top, e.g.
 			// (0,44,0,34) becomes (0,0,0,34).
-			Application.Current.Resources["SafeAreaInsets"] = insets;
-			Application.Current.Resources["BottomSafeAreaInsets"] = new Thickness( insets.Left, 0, insets.Right, insets.Bottom);
+			Xamarin.Forms.Application.Current.Resources["SafeAreaInsets"] = insets;
+			Xamarin.Forms.Application.Current.Resources["BottomSafeAreaInsets"] = new Thickness( insets.Left, 0, insets.Right, insets.Bottom);
 
 			var full = DependencyService.Get<IFullscreen>();
 			full.Portrait();
@@ -129,8 +129,8 @@ namespace PelriMex.page
 			{
 				// 上位にあるページのプロパティを常に更新する
 				var insets = On<Xamarin.Forms.PlatformConfiguration.iOS>().SafeAreaInsets();
-				Application.Current.Resources["SafeAreaInsets"] = insets;
-				Application.Current.Resources["BottomSafeAreaInsets"] = new Thickness(insets.Left, 0, insets.Right, insets.Bottom);
+				Xamarin.Forms.Application.Current.Resources["SafeAreaInsets"] = insets;
+				Xamarin.Forms.Application.Current.Resources["BottomSafeAreaInsets"] = new Thickness(insets.Left, 0, insets.Right, insets.Bottom);
 			}
 		}
 

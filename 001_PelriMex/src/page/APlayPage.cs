@@ -41,7 +41,7 @@ namespace PelriMex.page
 			DependencyService.Get<IFullscreen>().Landscape();
 			DependencyService.Get<IFullscreen>().SetDecorFitsSystemWindows(false);
 			DependencyService.Get<IFullscreen>().Fullscreen(true);
-			NavigationPage.SetHasNavigationBar(this, false);
+			Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 			On<iOS>().SetPrefersStatusBarHidden(StatusBarHiddenMode.True);
 			
 			base.OnAppearing();
@@ -61,7 +61,7 @@ namespace PelriMex.page
 			On<iOS>().SetPrefersStatusBarHidden(StatusBarHiddenMode.False);
 			
 			DependencyService.Get<IFullscreen>().Fullscreen(false);
-			NavigationPage.SetHasNavigationBar(this, true);
+			Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, true);
 			DependencyService.Get<IFullscreen>().SetDecorFitsSystemWindows(true);
 			
 			base.OnDisappearing();
@@ -199,7 +199,7 @@ namespace PelriMex.page
 
 		protected virtual void SetFullscreen(bool isFullscreen)
 		{
-			(Application.Current.MainPage as FlyoutPage).Detail.On<iOS>().SetPrefersStatusBarHidden(isFullscreen ? StatusBarHiddenMode.True : StatusBarHiddenMode.False).SetPreferredStatusBarUpdateAnimation(UIStatusBarAnimation.Fade);
+			(Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.FlyoutPage).Detail.On<iOS>().SetPrefersStatusBarHidden(isFullscreen ? StatusBarHiddenMode.True : StatusBarHiddenMode.False).SetPreferredStatusBarUpdateAnimation(UIStatusBarAnimation.Fade);
 		}
 		
 		protected void OnPinchUpdated(object sender, PinchGestureUpdatedEventArgs e)

@@ -24,6 +24,7 @@ namespace PelriMex.page
                 new() { Id = MenuItemType.Notifications, Title = "お知らせ" , ClassType = typeof( NotificationsPage ) },
                 new() { Id = MenuItemType.Shop, Title = "ショップ" , ClassType = typeof( SalesPage ) },
                 new() { Id = MenuItemType.UrlReader, Title = "URL読込" , ClassType = typeof( UrlReaderPage ) },
+                new() { Id = MenuItemType.Qrcodes, Title = "訪問履歴" , ClassType = typeof( QrcodesPage ) },
                 new() { Id = MenuItemType.Playlists, Title = "プレイリスト", ClassType = typeof( PlaylistsPage ) } ,
             };
             // The package-removal entry exists only when user data is loaded and api_level exceeds

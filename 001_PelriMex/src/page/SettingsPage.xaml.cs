@@ -3,7 +3,6 @@ using Rg.Plugins.Popup.Pages;
 using System;
 using PelriMex.data;
 using PelriMex.native;
-using PelriMex.parts;
 using PelriMex.util;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -20,7 +20,7 @@ namespace PelriMex.Droid.effects
             // Half the shorter side gives a pill or circle shape. For example, 100×40 at density 2
             // gives a 200×80 rect with a radius of 40.
             var radius = (float)System.Math.Min(height, width) / 2;
-            var rect = new Rect(0, 0, (int)width, (int)height);
+            var rect = new global::Android.Graphics.Rect(0, 0, (int)width, (int)height);
             outline.SetRoundRect(rect, radius);
         }
 

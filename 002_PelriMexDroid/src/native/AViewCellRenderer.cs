@@ -8,6 +8,7 @@ using Xamarin.Forms.Platform.Android;
 
 using PelriMex.page.view;
 
+[assembly: ExportRenderer(typeof(AViewCell), typeof(PelriMex.Droid.native.AViewCellRenderer))]
 namespace PelriMex.Droid.native
 {
     public class AViewCellRenderer : ViewCellRenderer

@@ -17,9 +17,9 @@ using Java.Util;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 
-using PelriMex.view;
 using PelriMex.native;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.AssemblyInfoAndroid))]
 namespace PelriMex.Droid.native
 {
     public class AssemblyInfoAndroid : IAssemblyInfo

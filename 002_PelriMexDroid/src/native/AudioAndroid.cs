@@ -5,6 +5,7 @@ using Android.Content.Res;
 using PelriMex.util;
 using PelriMex.native;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.AudioAndroid))]
 namespace PelriMex.Droid.native
 {
     public class AudioAndroid : IAudio

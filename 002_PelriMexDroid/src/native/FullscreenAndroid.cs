@@ -4,6 +4,7 @@ using Android.Views;
 
 using PelriMex.native;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.FullscreenAndroid))]
 namespace PelriMex.Droid.native
 {
     public class FullscreenAndroid : IFullscreen

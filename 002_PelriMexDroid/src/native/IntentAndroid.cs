@@ -13,6 +13,7 @@ using PelriMex.native;
 
 using PelriMex.util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.IntentAndroid))]
 namespace PelriMex.Droid.native
 {
     public class IntentAndroid : IIntent

@@ -3,6 +3,7 @@ using Android.Views;
 
 using PelriMex.native;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.SecureControlAndroid))]
 namespace PelriMex.Droid.native
 {
     public class SecureControlAndroid : ISecureControl

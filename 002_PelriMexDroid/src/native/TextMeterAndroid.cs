@@ -4,6 +4,7 @@ using Android.Views;
 using Android.Widget;
 using PelriMex.native;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.TextMeterAndroid))]
 namespace PelriMex.Droid.native
 {
     public class TextMeterAndroid : ITextMeter

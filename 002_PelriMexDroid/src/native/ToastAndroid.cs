@@ -1,6 +1,7 @@
 using Android.Widget;
 using PelriMex.native;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.ToastAndroid))]
 namespace PelriMex.Droid.native
 {
     public class ToastAndroid : IToast

@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Net;
 using PelriMex.native;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PelriMex.Droid.native.WebBrowserAndroid))]
 namespace PelriMex.Droid.native
 {
     class WebBrowserAndroid : IWebBrowser

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 
 using PelriMex.data;
 using PelriMex.util;
-using PelriMex.service;
 using Xamarin.Forms;
 
 namespace PelriMex.page.shop

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Text.Json.Serialization;
 using PelriMex.data;
-using PelriMex.repository;
 
 namespace PelriMex.page.viewModel
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using PelriMex.data;
-using PelriMex.repository;
 using Xamarin.Forms;
 
 namespace PelriMex.page.viewModel
