@@ -7,7 +7,7 @@ using Xamarin.Forms.Platform.Android;
 
 using PelriMex.page;
 
-[assembly: ExportRenderer(typeof(AContentPage), typeof(PelriMex.Droid.native.AContentPageRenderer))]
+[assembly: ExportRenderer(typeof(ContentPage), typeof(PelriMex.Droid.native.AContentPageRenderer))]
 namespace PelriMex.Droid.native
 {
     public class AContentPageRenderer : PageRenderer

@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Android.Host;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PelriMex.Tests
+{
+    /// <summary>
+    /// Each test: a fresh backend stand-in on 127.0.0.1 and phones with their own data folders,
+    /// the app driven through the device's text screen as a user would.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        // App.BASE_URL is read once per process, so every test uses the same port.
+        static readonly int sPort = FreePort();
+        protected static readonly string BaseUrl = "http://127.0.0.1:" + sPort + "/";
+        static AppTest() => Environment.SetEnvironmentVariable("PELRIMEX_BASE_URL", BaseUrl);
+
+        protected WebApplication Server;
+        protected Phone Phone;
+        readonly string mRoot = Path.Combine(AppContext.BaseDirectory, "devices", Guid.NewGuid().ToString("N"));
+
+        protected AppTest() => StartServer();
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        protected void StartServer() => Server = global::Server.ServerHost.Start(BaseUrl.TrimEnd('/'));
+
+        protected void StopServer()
+        {
+            Server.StopAsync().Wait();
+            Server = null;
+        }
+
+        protected global::Server.State State => Server.Services.GetRequiredService<global::Server.State>();
+
+        /// <summary>Switches a phone on (device "a" unless named) and launches the app.</summary>
+        protected Phone Boot(string device = "a")
+        {
+            Phone?.Dispose();
+            Phone = Phone.Boot(typeof(PelriMex.Droid.SplashActivity).Assembly, Path.Combine(mRoot, device), TextWriter.Null);
+            return Phone;
+        }
+
+        /// <summary>First start on a new device: agree to the terms and land on home.</summary>
+        protected void Register(string device = "a")
+        {
+            Boot(device);
+            See("(loaded)");
+            Tap("[同意する]");
+            See("== ≡ DMVホーム");
+        }
+
+        /// <summary>Waits until the screen shows text (alerts, popups and menus included).</summary>
+        protected string See(string text, int ms = 20000)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(ms);
+            while (!Phone.Screen.Contains(text))
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("\"" + text + "\" not on the screen:\n" + Phone.Screen);
+                Thread.Sleep(30);
+            }
+            return Phone.Screen;
+        }
+
+        /// <summary>Taps the numbered item that shows text, once it is shown and enabled.</summary>
+        protected void Tap(string text, string typed = null)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(20000);
+            while (true)
+            {
+                var line = See(text).Split('\n').FirstOrDefault(l => l.Contains(text) && !l.Contains("(disabled)") && Regex.IsMatch(l, @"^\d+\. "));
+                if (line != null)
+                {
+                    Phone.Command(line.Substring(0, line.IndexOf('.')) + (typed == null ? "" : " " + typed));
+                    return;
+                }
+                if (DateTime.UtcNow > until) throw new TimeoutException("\"" + text + "\" not tappable:\n" + Phone.Screen);
+                Thread.Sleep(30);
+            }
+        }
+
+        /// <summary>Opens the flyout and picks a menu entry.</summary>
+        protected void Menu(string entry)
+        {
+            Phone.Command("menu");
+            See("-- menu --");
+            Tap(entry);
+        }
+
+        /// <summary>Registers a package as the user does with "URL読込".</summary>
+        protected void RegisterUrl(string url)
+        {
+            Menu("URL読込");
+            Tap("entry:", url);
+            Tap("[読込]");
+            See("URL読込に成功しました");
+            Tap("OK");
+            See("== ≡ DMVホーム");
+        }
+
+        public virtual void Dispose()
+        {
+            Phone?.Dispose();
+            Server?.StopAsync().Wait();
+        }
+    }
+}
