@@ -40,12 +40,16 @@ namespace PelriMex.Tests
             return port;
         }
 
-        protected void StartServer() => Server = global::Server.ServerHost.Start(BaseUrl.TrimEnd('/'));
+        /// <summary>Starts the backend: fresh, or again with the state it had when stopped.</summary>
+        protected void StartServer(global::Server.State state = null) => Server = global::Server.ServerHost.Start(BaseUrl.TrimEnd('/'), null, state);
 
-        protected void StopServer()
+        /// <summary>Stops the backend and hands back its state.</summary>
+        protected global::Server.State StopServer()
         {
+            var state = State;
             Server.StopAsync().Wait();
             Server = null;
+            return state;
         }
 
         protected global::Server.State State => Server.Services.GetRequiredService<global::Server.State>();
@@ -102,6 +106,12 @@ namespace PelriMex.Tests
             Phone.Command("menu");
             See("-- menu --");
             Tap(entry);
+            var until = DateTime.UtcNow.AddMilliseconds(20000);
+            while (Phone.Screen.Contains("-- menu --"))
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("the menu stays open:\n" + Phone.Screen);
+                Thread.Sleep(30);
+            }
         }
 
         /// <summary>Registers a package as the user does with "URL読込".</summary>
