@@ -1,5 +1,5 @@
 // Stand-in for the app's backend (App.BASE_URL): the placeholder media it serves, made in code -
-// a 2-second 440 Hz tone (8 kHz mono 16-bit WAV) and a blank grey baseline JPEG.
+// a 5-second 440 Hz tone (8 kHz mono 16-bit WAV) and a blank grey baseline JPEG.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +16,7 @@ namespace Server
 
         static byte[] Wav()
         {
-            const int rate = 8000, n = rate * 2;
+            const int rate = 8000, n = rate * 5;
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
             w.Write("RIFF"u8); w.Write(36 + n * 2); w.Write("WAVEfmt "u8);
