@@ -170,6 +170,8 @@ namespace PelriMex
         {
             if (mUserData != null)
             {
+                // A link waiting for sign-in is taken once: Auth and SetUserUuid both offer it.
+                if (url == mUrl) mUrl = null;
                 string result = QrcodeReaderPage.ParseQrcode(url);
                 if (result == null)
                 {

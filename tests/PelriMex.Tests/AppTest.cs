@@ -54,11 +54,14 @@ namespace PelriMex.Tests
 
         protected global::Server.State State => Server.Services.GetRequiredService<global::Server.State>();
 
-        /// <summary>Switches a phone on (device "a" unless named) and launches the app.</summary>
-        protected Phone Boot(string device = "a")
+        /// <summary>Switches a phone on (device "a" unless named) and launches the app, or opens a link that starts it.</summary>
+        protected Phone Boot(string device = "a", string link = null)
         {
             Phone?.Dispose();
-            Phone = Phone.Boot(typeof(PelriMex.Droid.SplashActivity).Assembly, Path.Combine(mRoot, device), TextWriter.Null);
+            // What the device prints goes to a log beside its data folder, to read when a test fails.
+            Directory.CreateDirectory(mRoot);
+            var log = new StreamWriter(Path.Combine(mRoot, device + ".log"), true) { AutoFlush = true };
+            Phone = Phone.Boot(typeof(PelriMex.Droid.SplashActivity).Assembly, Path.Combine(mRoot, device), log, link);
             return Phone;
         }
 
@@ -103,8 +106,13 @@ namespace PelriMex.Tests
         /// <summary>Opens the flyout and picks a menu entry.</summary>
         protected void Menu(string entry)
         {
-            Phone.Command("menu");
-            See("-- menu --");
+            // A navigation still settling closes the flyout a moment later (MainPage.NavigateFromMenu): open it again.
+            for (int i = 0; !Phone.Screen.Contains("-- menu --"); i++)
+            {
+                Phone.Command("menu");
+                Thread.Sleep(300);
+                if (i == 10) See("-- menu --", 0);
+            }
             Tap(entry);
             var until = DateTime.UtcNow.AddMilliseconds(20000);
             while (Phone.Screen.Contains("-- menu --"))

@@ -40,10 +40,11 @@ namespace PelriMex.Droid.native
                     _player.Completion += async (s, e) =>
                     {
                         // After playback ends, the player is kept for 3 seconds, then released and
-                        // cleared so the next Play builds a new one.
+                        // cleared so the next Play builds a new one; an earlier sound's release may
+                        // find the shared player already released.
                         await System.Threading.Tasks.Task.Delay(3000);
-                        _player.Stop();
-                        _player.Dispose();
+                        _player?.Stop();
+                        _player?.Dispose();
                         _player = null;
                     };
                     //Prepare()でMediaPlayerのライフサイクルのPreparedに遷移して

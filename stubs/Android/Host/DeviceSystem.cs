@@ -79,9 +79,9 @@ namespace Android.Host
             Looper.MainLooper = Main;
         }
 
-        public void Start()
+        public void Start(string link)
         {
-            Main.Post(() => Launch(LauncherIntent()));
+            Main.Post(() => { if (link == null) Launch(LauncherIntent()); else Link(link); });
             Main.Post(Tick);
         }
 

@@ -65,8 +65,9 @@ namespace Android.Host
             mSys = new DeviceSystem(this);
         }
 
-        /// <summary>Switches a phone on with the app installed (data kept in dataDir) and launches its launcher activity.</summary>
-        public static Phone Boot(Assembly app, string dataDir, TextWriter console = null)
+        /// <summary>Switches a phone on with the app installed (data kept in dataDir) and launches its launcher
+        /// activity, or, given a link, starts the app by opening that link.</summary>
+        public static Phone Boot(Assembly app, string dataDir, TextWriter console = null, string link = null)
         {
             Phone phone;
             lock (sGate)
@@ -74,7 +75,7 @@ namespace Android.Host
                 if (sCurrent != null) throw new InvalidOperationException("A phone is on already: dispose it first.");
                 sCurrent = phone = new Phone(app, dataDir, console);
             }
-            phone.mSys.Start();
+            phone.mSys.Start(link);
             return phone;
         }
 
