@@ -215,6 +215,21 @@ namespace Android.Host
             if (NoHistory(top)) Destroy(top);
         }
 
+        /// <summary>
+        /// Switching off: as Android's shutdown does, the activity in front goes to sleep (paused, stopped); then the
+        /// app's process ends. Its threads can't be ended here, so its services are destroyed instead, and nothing they
+        /// play or poll runs on into the next boot. Runs on the main loop, which quits right after.
+        /// </summary>
+        public void PowerOff()
+        {
+            try { Home(); } catch (Exception e) { Main.Crash(e); }
+            foreach (var e in mRunning.ToList())
+            {
+                mRunning.Remove(e.Key);
+                try { e.Value.Svc.OnDestroy(); } catch (Exception x) { Main.Crash(x); }
+            }
+        }
+
         public void Open()
         {
             if (Top == null) { Launch(LauncherIntent()); return; }

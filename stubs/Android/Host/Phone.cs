@@ -150,7 +150,8 @@ namespace Android.Host
                 if (mOff) return;
                 mOff = true;
             }
-            try { mSys.Main.Send(() => ShuttingDown?.Invoke()); } catch (Exception e) { Print("shutdown: " + e.Message); }
+            // The main loop quits within the same turn, so nothing the app posts while going down runs after it.
+            try { mSys.Main.Send(() => { mSys.PowerOff(); ShuttingDown?.Invoke(); mSys.Main.Quit(); }); } catch (Exception e) { Print("shutdown: " + e.Message); }
             mSys.Main.Quit();
             System.Console.SetOut(mOldOut);
             for (int i = 0; i < sEnv.Length; i++) Environment.SetEnvironmentVariable(sEnv[i], mOldEnv[i]);
