@@ -159,7 +159,7 @@ namespace PelriMex.Droid
             {
                 if (true == this.mIsPlaying)
                 {
-                    this.mMediaPlayer.Pause();
+                    this.mMediaPlayer.SetPause(true);
                 }
                 else
                 {
