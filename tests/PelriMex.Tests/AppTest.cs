@@ -131,6 +131,7 @@ namespace PelriMex.Tests
             See("URL読込に成功しました");
             Tap("OK");
             See("== ≡ DMVホーム");
+            See("(pull to refresh)");
         }
 
         public virtual void Dispose()

@@ -113,12 +113,13 @@ namespace PelriMex.Tests
                 Assert.True(System.DateTime.UtcNow < until, Phone.Screen);
                 if (Phone.Screen.Contains("-- alert: 登録成功")) Tap("OK");
             }
-            Boot("a", MovieUrl);
+            Boot("b", MovieUrl);
+            Tap("[同意する]");
             See("登録に成功しました");
             Tap("OK");
-            See("DMV Sample Movie");
+            See("DMV Sample Movie |");
             Assert.Single(Phone.Console.Split("登録成功::").Skip(1));
-            Assert.Equal(2, State.Devices.Values.Single().packages.Count);
+            Assert.Equal(new[] { 1, 1 }, State.Devices.Values.Select(u => u.packages.Count));
         }
 
         [Fact]
