@@ -84,13 +84,21 @@ namespace PelriMex.Tests
         }
 
         /// <summary>Taps the numbered item that shows text, once it is shown and enabled.</summary>
-        protected void Tap(string text, string typed = null)
+        protected void Tap(string text, string typed = null) => Tap(text, typed, false);
+
+        /// <summary>Taps the numbered item whose whole text is text (a button in a row, not the row that shows it too).</summary>
+        protected void TapItem(string text) => Tap(text, null, true);
+
+        void Tap(string text, string typed, bool whole)
         {
             var until = DateTime.UtcNow.AddMilliseconds(20000);
             while (true)
             {
-                var line = See(text).Split('\n').FirstOrDefault(l => l.Contains(text) && !l.Contains("(disabled)") && Regex.IsMatch(l, @"^\d+\. "));
-                if (line != null)
+                var line = See(text).Split('\n').FirstOrDefault(l => (whole ? Regex.IsMatch(l, @"^\d+\. " + Regex.Escape(text) + "$") : l.Contains(text) && Regex.IsMatch(l, @"^\d+\. ")) && !l.Contains("(disabled)"));
+                // Items are numbered anew as a page fills in (an image's loading indicator, a list): tap only an item
+                // that keeps its number for a moment, or the number may name another item by then.
+                if (line != null) Thread.Sleep(150);
+                if (line != null && Phone.Screen.Split('\n').Contains(line))
                 {
                     Phone.Command(line.Substring(0, line.IndexOf('.')) + (typed == null ? "" : " " + typed));
                     return;
