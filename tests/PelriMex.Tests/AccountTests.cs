@@ -11,7 +11,7 @@ namespace PelriMex.Tests
     /// <summary>JOBS 14-18, 20: notifications, contacts, move and take over, settings, push.</summary>
     public class AccountTests : AppTest
     {
-        Server.User User => State.Devices.Values.Single();
+        global::Server.User User => State.Devices.Values.Single();
 
         static void Until(Func<bool> done, string what)
         {
@@ -104,8 +104,7 @@ namespace PelriMex.Tests
         public void TakeOverSignsTheSecondDeviceInAsTheFirstsUser()
         {
             Register();
-            RegisterUrl("https://app.player.example/dp/MOVIE001");
-            Thread.Sleep(300); // going home, MainPage closes the flyout 100 ms after the page shows
+            User.packages.Add(new global::Server.Owned { pkg = State.Seed.packages.Single(p => p.uuid == "p-movie"), at = global::Server.State.Now });
             Menu("お引越し");
             Tap("[お引越し登録]");
             var code = Regex.Match(See("お引越しコード："), @"お引越しコード：(\w+)").Groups[1].Value;
