@@ -13,16 +13,6 @@ namespace PelriMex.Tests
     {
         global::Server.User User => State.Devices.Values.Single();
 
-        static void Until(Func<bool> done, string what)
-        {
-            var until = DateTime.UtcNow.AddMilliseconds(20000);
-            while (!done())
-            {
-                if (DateTime.UtcNow > until) throw new TimeoutException(what);
-                Thread.Sleep(30);
-            }
-        }
-
         /// <summary>The text colour of the label in the list's group headers (notifications) that shows text.</summary>
         Color HeaderColor(string text) => Phone.Run(() =>
         {
@@ -157,7 +147,7 @@ namespace PelriMex.Tests
             Phone.Command("token");
             Phone.WaitFor("Refreshed token: ");
             var token = Regex.Matches(Phone.Console, @"Refreshed token: (\S+)").Last().Groups[1].Value;
-            Until(() => User.fcm_token == token, "the new token is not on the server");
+            Until(() => User.fcm_token == token);
             Phone.Command("push お知らせ|新しいコンテンツが追加されました。");
             Phone.WaitFor("notification #100: お知らせ - 新しいコンテンツが追加されました。");
             Phone.Command("home");

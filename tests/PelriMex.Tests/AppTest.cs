@@ -74,6 +74,17 @@ namespace PelriMex.Tests
             See("== ≡ DMVホーム");
         }
 
+        /// <summary>Waits until done holds.</summary>
+        protected void Until(Func<bool> done, int ms = 20000)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(ms);
+            while (!done())
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("not reached in " + ms + " ms. Screen:\n" + Phone.Screen);
+                Thread.Sleep(30);
+            }
+        }
+
         /// <summary>Waits until the screen shows text (alerts, popups and menus included).</summary>
         protected string See(string text, int ms = 20000)
         {

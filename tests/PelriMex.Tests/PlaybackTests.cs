@@ -23,14 +23,14 @@ namespace PelriMex.Tests
         {
             Register();
             RegisterUrl(Movie);
-            TapItem("DMV Sample Movie");
-            TapItem("Movie |");
+            Tap(". DMV Sample Movie");
+            Tap(". Movie |");
             Tap("ダウンロード]");
             See("コンテンツファイルのダウンロードに成功しました。");
             Tap("OK");
             See("{F040A}再生]");
             Phone.Command("back");
-            TapItem(PlayButton); // the package's play button: its movie (now a file) and its audio (streamed)
+            Tap(". " + PlayButton); // the package's play button: its movie (now a file) and its audio (streamed)
             See("== DMV Sample Movie");
             var files = Phone.Run(() => ((PlayMoviePage)App.Self.CurrentPage).GetPlaylistStrings());
             Assert.StartsWith(Phone.DataDir, files[0]);
@@ -65,11 +65,11 @@ namespace PelriMex.Tests
             {
                 Tap("{F0415}追加]");
                 See("== < コンテンツ一覧");
-                TapItem(content);
+                Tap(". " + content);
                 See("== < プレイリスト詳細");
             }
-            TapItem("[{F072E}]"); // the first row (the movie) goes down
-            TapItem("Movie |");   // and is picked, now second
+            Tap(". [{F072E}]"); // the first row (the movie) goes down
+            Tap(". Movie |");   // and is picked, now second
             Tap("再生開始]");
             See("== お気に入り");
             Shows("Movie", "2/2  0:01");
@@ -79,7 +79,7 @@ namespace PelriMex.Tests
             Phone.Command("back");
             See("== < プレイリスト詳細");
             Phone.Command("back");
-            TapItem("お気に入り");
+            Tap(". お気に入り");
             Tap("{F01B4}削除]");
             Phone.WaitFor("プレイリストを削除しました。");
             See("プレイリストはありません。");
@@ -91,7 +91,7 @@ namespace PelriMex.Tests
         {
             Register();
             RegisterUrl(Movie);
-            TapItem(PlayButton);
+            Tap(". " + PlayButton);
             See("1/2  0:01");
             Phone.Command("home");
             Phone.WaitFor("notification #10400 (foreground PlayService): DMV Sample Movie  [1 PLAY]  [2 PAUSE]  [3 STOP]");
@@ -150,30 +150,12 @@ namespace PelriMex.Tests
             Until(() => Phone.Run(() => service.GetTime()) > 500);
         }
 
-        /// <summary>Taps the first item whose text starts with text (Tap's "contains" would also take a row that merely holds it).</summary>
-        void TapItem(string text)
-        {
-            string line = null;
-            Until(() => (line = Phone.Screen.Split('\n').FirstOrDefault(l => Regex.IsMatch(l, @"^\d+\. " + Regex.Escape(text)) && !l.Contains("(disabled)"))) != null);
-            Phone.Command(line.Substring(0, line.IndexOf('.')));
-        }
-
         /// <summary>Waits until the player shows the item's title over its position ("index/count  time").</summary>
         void Shows(string title, string position) =>
             Until(() => Regex.IsMatch(Phone.Screen, @"\n\d+\. " + Regex.Escape(title) + @"\n\d+\. " + Regex.Escape(position)), 20000);
 
         /// <summary>The player's position line: "index/count  time / length".</summary>
         string Position() => Regex.Match(Phone.Screen, @"\d+/\d+  \d+:\d\d / \d+:\d\d").Value;
-
-        void Until(Func<bool> done, int ms = 15000)
-        {
-            var until = DateTime.UtcNow.AddMilliseconds(ms);
-            while (!done())
-            {
-                if (DateTime.UtcNow > until) throw new TimeoutException("not reached in " + ms + " ms. Screen:\n" + Phone.Screen);
-                Thread.Sleep(50);
-            }
-        }
 
         /// <summary>An intent with an action to PlayService, as a notification button sends it.</summary>
         void Send(string action, Action<Intent> extras = null) => Phone.Run(() =>
