@@ -285,8 +285,6 @@ namespace PelriMex
                         Self.ToErrorPage("認証エラー。ネットワーク環境をご確認の上、アプリを再起動して再度お試しください。", "認証エラー");
                     }
                 }
-            
-                mDataMngr = new DataMngr(IsOffline);
             });
         }
 
@@ -356,6 +354,8 @@ namespace PelriMex
             // PageのTopを変更したい
             _ = MainThread.InvokeOnMainThreadAsync(() =>
             {
+                // The main page's home loads packages at once, so their manager comes first.
+                mDataMngr = new DataMngr(IsOffline);
                 MainPage = new MainPage();
             });
         }
