@@ -1,18 +1,8 @@
-// Stand-in for Rg.Plugins.Popup's navigation extensions: popups pushed and popped through a page's
-// INavigation go to the one PopupNavigation stack.
-using System.Threading.Tasks;
-using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
-using Xamarin.Forms;
-
+// Stand-in for Rg.Plugins.Popup's navigation extensions: the app only imports the namespace
+// (SplashPage, SalesPage) and calls none of them.
 namespace Rg.Plugins.Popup.Extensions
 {
     public static class NavigationExtensions
     {
-        public static Task PushPopupAsync(this INavigation navigation, PopupPage page, bool animate = true)
-            => PopupNavigation.Instance.PushAsync(page, animate);
-
-        public static Task PopPopupAsync(this INavigation navigation, bool animate = true)
-            => PopupNavigation.Instance.PopAsync(animate);
     }
 }
