@@ -41,6 +41,7 @@ namespace PelriMex.Tests
             See("ダウンロードに成功しました");
             Assert.Contains("-- popup --\n1. ダウンロード", Phone.Console);
             Tap("OK");
+            See("再生ボタンからコンテンツをご覧ください。");
             var file = Directory.GetFiles(Phone.DataDir, "f-movie.wav", SearchOption.AllDirectories).Single();
             Assert.Equal(State.Seed.packages.First().contents.First().files.First().size, (ulong)new FileInfo(file).Length);
             Tap("{F0497}");
@@ -48,10 +49,12 @@ namespace PelriMex.Tests
             Tap("再生]");
             See("== Movie");
             See("0:01 /");
-            Phone.Command("back");
+            Boot();
+            OpenContent("DMV Sample Movie", "Movie");
+            See("再生ボタンからコンテンツをご覧ください。");
             Tap("{F01B4}");
             Tap("OK");
-            See("ダウンロード]");
+            Assert.DoesNotContain("再生ボタンから", See("ダウンロード]"));
             Assert.False(File.Exists(file));
             Tap("{F0497}");
             See("シェアするためにはダウンロードが必要です。");
@@ -148,9 +151,10 @@ namespace PelriMex.Tests
         }
 
         [Fact]
-        public void RemovingAPackageTakesItOffHomeWithItsFiles()
+        public void RemovingAPackageTakesItOffHomeWithItsFilesAndKeepsTheOrder()
         {
             Register();
+            State.Devices.Values.Single().packages.Add(new global::Server.Owned { pkg = State.Seed.packages.Single(p => p.uuid == "s01"), at = global::Server.State.Now });
             RegisterUrl(MovieUrl);
             RegisterUrl(PhotoUrl);
             OpenContent("DMV Sample Photo", "Photo");
@@ -159,13 +163,20 @@ namespace PelriMex.Tests
             Tap("OK");
             Phone.Command("back");
             Menu("パッケージ削除・並び替え");
+            See("Rock Hits 1");
+            Tap(". [{F072E}]");
+            Until(() => Phone.Screen.IndexOf("DMV Sample Movie") < Phone.Screen.IndexOf("Rock Hits 1"));
             Tap("DMV Sample Photo");
             Tap("削除]");
             Tap("OK");
             See("パッケージ削除しました。");
             Tap("OK");
+            Until(() => Phone.Screen.Contains("Rock Hits 1") && !Phone.Screen.Contains("DMV Sample Photo"));
+            Assert.True(Phone.Screen.IndexOf("DMV Sample Movie") < Phone.Screen.IndexOf("Rock Hits 1"), Phone.Screen);
             Menu("DMVホーム");
-            Assert.DoesNotContain("DMV Sample Photo", See("DMV Sample Movie"));
+            var home = See("Rock Hits 1 |");
+            Assert.DoesNotContain("DMV Sample Photo", home);
+            Assert.True(home.IndexOf("DMV Sample Movie") < home.IndexOf("Rock Hits 1"), home);
             Assert.Empty(Directory.GetFiles(Phone.DataDir, "f-image.*", SearchOption.AllDirectories));
         }
     

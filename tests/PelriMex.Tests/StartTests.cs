@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace PelriMex.Tests
@@ -65,9 +66,15 @@ namespace PelriMex.Tests
             StartServer(state);
             Tap("toolbar: {F015B}");
             See("再認証しますか？");
+            Tap("キャンセル");
+            Tap("toolbar: {F015B}");
+            See("再認証しますか？");
             Tap("OK");
             Phone.WaitFor("再認証に成功しました。");
             Assert.DoesNotContain("{F015B}", See("== ≡ DMVホーム"));
+            Assert.Single(Regex.Matches(Phone.Console, "再認証に成功しました"));
+            RegisterUrl("https://app.player.example/dp/MOVIE001");
+            See("DMV Sample Movie |");
         }
 
         [Fact]

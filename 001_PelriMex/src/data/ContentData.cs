@@ -206,11 +206,8 @@ namespace PelriMex.data
 			}
 			set
 			{
-				if (value != mIsDownload)
-				{
-					mIsDownload = value;
-					OnPropertyChanged("is_download");
-				}
+				mIsDownload = value;
+				OnPropertyChanged("is_download");
 			}
 		}
 

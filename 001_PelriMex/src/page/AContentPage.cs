@@ -58,9 +58,10 @@ namespace PelriMex.page
 			string ng = "キャンセル";
 			string title = "オフライン";
 			string message = "オフライン動作しています。再認証しますか？";
-			// The OK/Cancel result is discarded, so re-authentication runs even when the user
-			// cancels.
-			await PopupControl.OkCancelAlert(title, message, ok, ng);
+			if (!await PopupControl.OkCancelAlert(title, message, ok, ng))
+			{
+				return;
+			}
 
 			string uuid = AEnv.Self.getString("env_key_uuid","");
 			AAuthResponse response = await AApi.Self.Auth(uuid, 0);

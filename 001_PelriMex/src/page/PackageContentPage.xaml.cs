@@ -231,6 +231,7 @@ namespace PelriMex.page
             if (ret)
             {
                 await PopupControl.InfoAlert("コンテンツファイル", "コンテンツファイルのダウンロードに成功しました。");
+                mContent.is_download = true;
                 setDownloaded(true);
             }
         }
@@ -348,8 +349,7 @@ namespace PelriMex.page
         /// </summary>
         async void OnClickedShare(object sender, EventArgs e)
         {
-            // Share tests mContent.is_download, while the go button tests mIsDownloaded. A
-            // successful download sets only the latter.
+            // Share tests mContent.is_download, while the go button tests mIsDownloaded.
             if(!mContent.is_download)
             {
                 await PopupControl.WarningAlert("シェア", "シェアするためにはダウンロードが必要です。");

@@ -120,8 +120,9 @@ namespace PelriMex.page
                     await PopupControl.InfoAlert("削除", "パッケージ削除しました。");
 
                     // The list is rebuilt from the package set returned by the removal call rather
-                    // than reloaded from local data.
-                    mItems = CreateViewModel(res.data.packages);
+                    // than reloaded from local data, in the order the rows had on screen.
+                    var order = mItems.Select(i => i.package.uuid).ToList();
+                    mItems = CreateViewModel(new ObservableCollection<PackageData>(res.data.packages.OrderBy(p => order.IndexOf(p.uuid))));
                     mListView.ItemsSource = mItems;
                 }
                 else

@@ -105,7 +105,7 @@ namespace PelriMex.util
 		public async Task<ObservableCollection<PackageData>> LoadPackages()
 		{
 			APackagesResponse res;
-			if (mIsOffline) {
+			if (App.Self.IsOffline) {
                 res = APackagesResponse.Load();
 			}
 			else {
