@@ -355,7 +355,7 @@ namespace PelriMex
             _ = MainThread.InvokeOnMainThreadAsync(() =>
             {
                 // The main page's home loads packages at once, so their manager comes first.
-                mDataMngr = new DataMngr(IsOffline);
+                mDataMngr = new DataMngr();
                 MainPage = new MainPage();
             });
         }

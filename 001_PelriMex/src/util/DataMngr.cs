@@ -16,14 +16,12 @@ namespace PelriMex.util
 	/// </summary>
 	public class DataMngr
 	{
-		private bool mIsOffline = true;
 		private ObservableCollection<PackageData> mPackages = new ObservableCollection<PackageData>();
 		private ObservableCollection<ContentData> mContentDetails = new ObservableCollection<ContentData>();
 		private Dictionary<string, NotifyData> mMetas = new Dictionary<string, NotifyData>();
 
-		public DataMngr(bool isOffline)
+		public DataMngr()
 		{
-			this.mIsOffline = isOffline;
 		}
 
 		public ObservableCollection<PackageData> GetPackages()
@@ -153,8 +151,7 @@ namespace PelriMex.util
 		}
 
 		/// <summary>
-		/// Reads the app-wide offline flag rather than the one passed to this instance's
-		/// constructor.
+		/// Like LoadPackages, reads the app-wide offline flag.
 		/// </summary>
 		public async Task<ContentData> LoadContentDetail(string content_uuid)
 		{
