@@ -135,7 +135,7 @@ namespace PelriMex
             {
                 if (uri.Host == "reset")
                 {
-                    var url = uri.AbsolutePath.Substring(1);
+                    var url = uri.Query.TrimStart('?');
                     if (url != BASE_URL && url != "https://stg.dmvtokyo.example/" && !IsLocalNetworkUrl(url) && url.IndexOf("http://dev1.anon.local/") != 0)
                     {
                         return;

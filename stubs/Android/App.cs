@@ -69,6 +69,8 @@ namespace Android.App
 
         public virtual View FindViewById(int id) => id == Android.Resource.Id.Content ? mContent : null;
         public virtual void Finish() => Sys.Finish(this);
+        /// <summary>Finishes this activity and every one below it in the task.</summary>
+        public void FinishAffinity() => Sys.FinishAffinity(this);
         public virtual void OnBackPressed() => Finish();
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }

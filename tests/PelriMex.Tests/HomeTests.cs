@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Xamarin.Forms;
 using Xunit;
 using ZXing;
 
@@ -18,15 +19,26 @@ namespace PelriMex.Tests
             See("(image banner1.jpg)");
         }
 
+        /// <summary>How many copyright notes the open content's meta view shows.</summary>
+        int Copyrights() => Phone.Run(() => ((ContentView)PelriMex.App.Self.CurrentPage.FindByName<StackLayout>("mStackLayoutMeta").Children.Single())
+            .FindByName<StackLayout>("mStackLayoutCopyright").Children.Count);
+
         [Fact]
         public void HomeListsRegisteredPackagesAndOpensAContentWithItsMeta()
         {
             Register();
             See("読込済みのパッケージはありません。");
             RegisterUrl(MovieUrl);
-            OpenContent("DMV Sample Movie", "Movie");
+            RegisterUrl(PhotoUrl);
+            Tap("DMV Sample Photo");
+            See(". Photo |");
+            Tap("DMV Sample Movie");
+            Until(() => Phone.Screen.Contains(". Movie |") && !Phone.Screen.Contains(". Photo |")); // one package open at a time
+            Tap(". Movie |");
             var page = See("ストリーミング再生]");
             Assert.Contains("Sample Movie", page);
+            See("(image banner1.jpg)");
+            Assert.Equal(1, Copyrights());
             Tap("(image banner1.jpg)");
             See("外部サイト");
         }
@@ -61,11 +73,31 @@ namespace PelriMex.Tests
         }
 
         [Fact]
+        public void ContentListedWithoutItsFilesOpensAndSaysItHasNone()
+        {
+            Register();
+            State.Seed.packages.Single(p => p.uuid == "p-movie").contents.Single(c => c.uuid == "c-audio").files = null;
+            RegisterUrl(MovieUrl);
+            Tap("DMV Sample Movie");
+            Tap(". Audio |");
+            See("Sample Audio");
+            Tap("ダウンロード]");
+            See("コンテンツファイルが見つかりません。");
+        }
+
+        [Fact]
         public void ImageContentOpensInTheImagePage()
         {
             Register();
             RegisterUrl(PhotoUrl);
             OpenContent("DMV Sample Photo", "Photo");
+            Assert.Equal(1, Copyrights());
+            var file = State.Seed.packages.Single(p => p.uuid == "p-image").contents.Single().files.Single();
+            file.uuid = "f-gone";                       // the server no longer has the file: it answers with its message
+            Tap("ダウンロード]");
+            See("ファイルが見つかりません。");
+            Tap("OK");
+            file.uuid = "f-image";
             Tap("ダウンロード]");
             See("ダウンロードに成功しました");
             Tap("OK");
@@ -123,6 +155,29 @@ namespace PelriMex.Tests
             See("DMV Sample Movie |");
             Assert.Single(Phone.Console.Split("登録成功::").Skip(1));
             Assert.Equal(new[] { 1, 1 }, State.Devices.Values.Select(u => u.packages.Count));
+        }
+
+        [Fact]
+        public void AResetLinkToThisServerStartsAgainFromTheTerms()
+        {
+            Register();
+            Phone.Command("link valdevel://reset?" + BaseUrl);
+            See("アプリを+「" + BaseUrl + " 」にリセットしますか？");
+            Tap("OK");
+            See("== 利用規約");
+        }
+
+        [Fact]
+        public void ASoundPlayedSoonAfterAnotherIsKeptItsOwnThreeSeconds()
+        {
+            Register();
+            void Play() => Phone.Run(() => DependencyService.Get<PelriMex.native.IAudio>().Play("readQR.mp3"));
+            Play();
+            System.Threading.Thread.Sleep(1500);          // the first sound has ended and is kept for 3 s
+            var started = System.DateTime.UtcNow;
+            Play();
+            Phone.WaitFor("audio: stopped readQR.mp3");
+            Assert.True(System.DateTime.UtcNow - started > System.TimeSpan.FromSeconds(3), "the second sound was stopped by the first's release");
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -22,11 +23,13 @@ namespace PelriMex.Tests
         }
 
         [Fact]
-        public void RefusingTheTermsAsksWhetherToQuit()
+        public void RefusingTheTermsAsksWhetherToQuitAndQuits()
         {
             Boot();
             Tap("[同意しない]");
             See("アプリを終了しますか？");
+            Tap("OK");
+            Phone.WaitFor("(the app has closed its last activity)");
             Assert.Empty(State.Devices);
         }
 
@@ -92,13 +95,30 @@ namespace PelriMex.Tests
         }
 
         [Fact]
-        public void FailedRegistrationShowsTheErrorPage()
+        public void FailedRegistrationShowsTheErrorPageWhoseBackQuits()
         {
             Boot();
             See("(loaded)");
             StopServer();
             Tap("[同意する]");
             See("新規登録エラー");
+            Phone.Command("back");
+            See("アプリを終了しますか？");
+            Tap("OK");
+            Phone.WaitFor("(the app has closed its last activity)");
+        }
+
+        [Fact]
+        public void OfflineStartWithoutASavedPackageListShowsAnEmptyHome()
+        {
+            Register();
+            See("読込済みのパッケージはありません。"); // home has loaded and saved the list
+            StopServer();
+            File.Delete(Directory.GetFiles(Phone.DataDir, "packages.xml", SearchOption.AllDirectories).Single());
+            Boot();
+            See("オフラインで動作します");
+            Tap("OK");
+            See("読込済みのパッケージはありません。");
         }
 
         [Fact]

@@ -272,8 +272,8 @@ namespace PelriMex.data
 		{
 			get
 			{
-				// files must not be null here. A null files list throws. An empty list gives "".
-				ContentFileData file = (files.Count > 0) ? files[0] : null;
+				// A missing or empty files list gives "".
+				ContentFileData file = (files != null && files.Count > 0) ? files[0] : null;
 				if (file != null)
 				{
 					string path = Path.Combine(base_path, file.uuid + "." + file.extension);

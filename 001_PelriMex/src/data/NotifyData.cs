@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 namespace PelriMex.data
@@ -14,11 +15,10 @@ namespace PelriMex.data
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
 
-		public virtual void OnPropertyChanged<T>(Func<T> property)
+		public virtual void OnPropertyChanged<T>(Expression<Func<T>> property)
 		{
-			// nameof(property) always yields the string "property", whichever property is passed
-			// in.
-			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(property)));
+			// The event names the property that the accessor reads.
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(((MemberExpression)property.Body).Member.Name));
 		}
 	}
 }

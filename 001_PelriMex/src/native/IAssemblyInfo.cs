@@ -33,5 +33,10 @@ namespace PelriMex.native
 
 		Task<bool?> GetNotificationSetting();
 
+		/// <summary>
+		/// アプリを終了
+		/// </summary>
+		void Quit();
+
 	}
 }

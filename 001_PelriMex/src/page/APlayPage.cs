@@ -184,8 +184,8 @@ namespace PelriMex.page
 					}));
 				
 					// Clearing the field lets the next tap start a fresh timer without cancelling
-					// a finished one.
-					mToken = null;
+					// a finished one; a newer tap's token stays.
+					if (mToken?.Token == token) mToken = null;
 				}
 				catch (Exception ex)
 				{

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using PelriMex.native;
 using PelriMex.util;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -29,7 +30,7 @@ namespace PelriMex.page
             Device.BeginInvokeOnMainThread(async () => {
                 bool ret = await PopupControl.OkCancelAlert("アプリ終了", "アプリを終了しますか？", "OK", "キャンセル");
                 if (ret) {
-                    Process.GetCurrentProcess().CloseMainWindow();
+                    DependencyService.Get<IAssemblyInfo>().Quit();
                 }
             });
             return true;

@@ -30,6 +30,8 @@ namespace PelriMex.page
             mImageData = meta;
             BindingContext = mImageData;
 
+            // Setting BindingContext above already filled the copyright, so it is filled once anew.
+            mStackLayoutCopyright.Children.Clear();
             // A non-empty media_copyright_image selects the image form, but the image source comes
             // from thumbnail_copyright.
             if (mImageData.media_copyright_image != null && mImageData.media_copyright_image.Length > 0)
@@ -57,8 +59,8 @@ namespace PelriMex.page
             mImageData = BindingContext as MetaImageData;
             if (mImageData != null)
             {
-                // Each context change appends another child and never clears
-                // mStackLayoutCopyright, so entries accumulate.
+                // Each context change replaces the copyright of the previous one.
+                mStackLayoutCopyright.Children.Clear();
                 if (mImageData.media_copyright_image != null && mImageData.media_copyright_image.Length > 0)
                 {
                     Image lObj = new Image()

@@ -45,7 +45,8 @@ namespace PelriMex.page
             // ストリーミングボタン有効無効化
             this.mButtonStreamingPlay.IsEnabled = this.mMovieData.is_streaming;
 
-            // コピーライト画像.
+            // コピーライト画像. Setting BindingContext above already filled it, so it is filled once anew.
+            this.mStackLayoutCopyright.Children.Clear();
             if (mMovieData.media_copyright_image != null && mMovieData.media_copyright_image.Length > 0)
             {
                 // The image is added only when media_copyright_image has at least one character.
@@ -74,6 +75,7 @@ namespace PelriMex.page
             if (this.mMovieData != null)
             {
                 // コピーライト画像.
+                this.mStackLayoutCopyright.Children.Clear();
                 if (mMovieData.media_copyright_image != null && mMovieData.media_copyright_image.Length > 0)
                 {
                     this.mStackLayoutCopyright.Children.Add(new Image()

@@ -150,7 +150,7 @@ namespace PelriMex.page
             {
                 if (await PopupControl.OkCancelAlert("アプリ終了", "アプリを終了しますか？", "OK", "キャンセル"))
                 {
-                    System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                    DependencyService.Get<PelriMex.native.IAssemblyInfo>().Quit();
                 }
                 update();
                 btn.IsEnabled = true;

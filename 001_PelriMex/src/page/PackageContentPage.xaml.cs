@@ -180,7 +180,7 @@ namespace PelriMex.page
         /// </summary>
         protected async void download()
         {
-            if (mContent.files.Count == 0)
+            if (mContent.files == null || mContent.files.Count == 0)
             {
                 await PopupControl.WarningAlert("コンテンツファイル", "コンテンツファイルが見つかりません。");
                 return;

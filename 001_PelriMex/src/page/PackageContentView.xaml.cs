@@ -13,7 +13,7 @@ namespace PelriMex.page {
 			BindableProperty.Create(
 				nameof(IsDownload),
 				typeof(bool), 
-				typeof(AContentPage),
+				typeof(PackageContentView),
 				true,
 				BindingMode.OneWay);
 

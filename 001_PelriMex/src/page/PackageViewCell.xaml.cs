@@ -70,8 +70,8 @@ namespace PelriMex.page
             // it must be raised after the toggle.
             OnPropertyChanged("EndAtColor");
 
-            // Cleared after every tap, so the next tap toggles only its own package.
-            mPrevPackageData = null;
+            // The package left expanded is collapsed by the next tap on another package.
+            mPrevPackageData = package.IsExpanded ? package : null;
         }
 
 

@@ -1,6 +1,7 @@
 using Plugin.InAppBilling;
 using Rg.Plugins.Popup.Pages;
 using System;
+using System.Linq;
 using PelriMex.data;
 using PelriMex.native;
 using PelriMex.util;
@@ -33,7 +34,8 @@ namespace PelriMex.page
 					// reappears, for example after the nickname modal closes.
 					BindingContext = AUtil.DeepCopy<PsettingData>(App.Self.UserData.psetting);
 				}
-				if((await DependencyService.Get<IAssemblyInfo>().GetNotificationSetting()) == false)
+				// The warning row is added once, however often the page reappears.
+				if((await DependencyService.Get<IAssemblyInfo>().GetNotificationSetting()) == false && !mTableNotification.OfType<TextCell>().Any())
 				{
 					mTableNotification.Add(new TextCell { Text = "⚠️端末の通知設定がOFFになっています。", TextColor = Color.Red });
 				}

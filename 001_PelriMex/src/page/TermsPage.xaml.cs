@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using PelriMex.native;
 using PelriMex.util;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -41,8 +42,7 @@ namespace PelriMex.page
         {
             if (await PopupControl.OkCancelAlert("アプリ終了", "アプリを終了しますか？", "OK", "キャンセル"))
             {
-                Process curentProc = Process.GetCurrentProcess();
-                curentProc.CloseMainWindow();
+                DependencyService.Get<IAssemblyInfo>().Quit();
             }
         }
 
@@ -59,8 +59,7 @@ namespace PelriMex.page
 
                 if (mLayoutCheck.IsVisible)
                 {
-                    Process curentProc = Process.GetCurrentProcess();
-                    curentProc.CloseMainWindow();
+                    DependencyService.Get<IAssemblyInfo>().Quit();
                 }
                 else
                 {

@@ -538,6 +538,8 @@ namespace PelriMex.util
                 var client = new HttpClient();
                 var url = AEnv.Self.getString("env_key_base_url", "") + "api/streaming";
                 var res = await client.PostAsync(url, content);
+                // An error status gives no stream rather than its error body.
+                res.EnsureSuccessStatusCode();
                 return await res.Content.ReadAsStreamAsync();
             }
             catch (Exception e)

@@ -102,11 +102,11 @@ namespace PelriMex.util
                     case System.Text.Json.JsonTokenType.StartObject:
                         return s_defaultConverter.Read(ref reader, typeToConvert, options);
                     case System.Text.Json.JsonTokenType.StartArray:
-                        // Skips to the matching EndArray. Nested arrays end the scan early at
-                        // their inner end.
+                        // Skips to the matching EndArray, past any nested arrays.
+                        int depth = reader.CurrentDepth;
                         while (reader.Read())
                         {
-                            if (reader.TokenType == System.Text.Json.JsonTokenType.EndArray) { break; }
+                            if (reader.TokenType == System.Text.Json.JsonTokenType.EndArray && reader.CurrentDepth == depth) { break; }
                         }
                         return default(T);
                     default:

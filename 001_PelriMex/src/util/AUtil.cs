@@ -65,8 +65,8 @@ namespace PelriMex.util
                 if (File.Exists(loadPath))
                 {
                     var ser = new DataContractSerializer(typeof(T));
-                    // The reader is not disposed if ReadObject throws.
-                    var xr = XmlReader.Create(loadPath);
+                    // The reader is disposed also when ReadObject throws.
+                    using var xr = XmlReader.Create(loadPath);
                     obj = (T)ser.ReadObject(xr);
                     xr.Close();
                 }
@@ -102,7 +102,7 @@ namespace PelriMex.util
 
                 var ser = new DataContractSerializer(typeof(T));
                 // Overwrites any existing file of the same name.
-                var xw = XmlWriter.Create(writePath,
+                using var xw = XmlWriter.Create(writePath,
                     new XmlWriterSettings { Indent = true, IndentChars = "\t" });
                 ser.WriteObject(xw, obj);
                 xw.Close();

@@ -126,7 +126,8 @@ namespace PelriMex.util
 			// The collection is replaced rather than cleared, so callers holding the previous
 			// instance keep the old list.
 			this.mPackages = new ObservableCollection<PackageData>();
-			var packageList = res.data.packages.ToList();
+			// Without a list from the server or a saved copy, home shows no packages.
+			var packageList = res?.data?.packages?.ToList() ?? new List<PackageData>();
 			//保存された並び替えがあれば、これでソート
 			ObservableCollection<PackageData> sortData = App.Self.DataMngr.LoadSort();
 			if (sortData != null) {

@@ -73,9 +73,8 @@ namespace PelriMex.util
 				if (response.Content.Headers.ContentType.MediaType == "application/json") {
 					this.mIsError = true;
 					try {
-						await response.Content.ReadAsStringAsync();
 						var serializer = new DataContractJsonSerializer(typeof(AResponse));
-						var obj = (AResponse)serializer.ReadObject(await response.Content.ReadAsStreamAsync());
+						var obj = (AResponse)serializer.ReadObject(contentStream);
 						this.mMessage = obj.message;
 					}
 					catch (Exception e) {
@@ -103,8 +102,8 @@ namespace PelriMex.util
 
 			using (var fileStream = new FileStream(this.mSaveFilename, FileMode.Create, FileAccess.Write, FileShare.None, 8192, true))
 			{
-				// A failed read or write is retried; after more than 10 failures the loop stops
-				// and IsError is set.
+				// A failed read or write loses its chunk, so it sets IsError; reading goes on, and
+				// after more than 10 failures the loop stops.
 				do {
 					try {
 						if (this.mCancelToken.IsCancellationRequested) {
@@ -131,8 +130,8 @@ namespace PelriMex.util
 					}
 					catch (Exception e) {
 						ALog.Error(e.Message);
+						this.mIsError = true;
 						if (++errCnt > 10) {
-							this.mIsError = true;
 							break;
 						}
 					}

@@ -47,7 +47,8 @@ namespace PelriMex.util
 
 			int len = value.Length;
 			for (int i = 0; i < len; i++) {
-				if (Char.IsLetter(value[i]) == false) {
+				// Half-width katakana are single-byte letters too, so only A-Z and a-z count.
+				if ((value[i] >= 'A' && value[i] <= 'Z' || value[i] >= 'a' && value[i] <= 'z') == false) {
 					return false;
 				}
 			}

@@ -109,5 +109,11 @@ namespace PelriMex.Droid.native
             // Null means this setting is not reported on this platform.
             return Task.FromResult<bool?>(null);
         }
+
+        public void Quit()
+        {
+            // Closing a main window does nothing on a phone: the app's activities are finished.
+            MainActivity.Self.FinishAffinity();
+        }
     }
 }

@@ -183,6 +183,12 @@ namespace Android.Host
             if (a.State != Life.Destroyed) a.Drive(Life.Destroyed);
         }
 
+        public void FinishAffinity(Activity a)
+        {
+            foreach (var below in mStack.Take(mStack.IndexOf(a)).ToList()) Finish(below);
+            Finish(a);
+        }
+
         public void Finish(Activity a)
         {
             a.IsFinishing = true;
@@ -383,7 +389,7 @@ namespace Android.Host
             Deliver(s => s.OnNewToken(token));
         }
 
-        /// <summary>push TITLE|BODY[|key=value,key=value]</summary>
+        /// <summary>push TITLE|BODY[|key=value,key=value]; no title and no body make a data-only message.</summary>
         public void Push(string text)
         {
             var parts = text.Split('|');

@@ -49,8 +49,8 @@ namespace PelriMex.page.playlist
         public async Task OnRefresh()
         {
             // A fresh collection is bound first, so old rows are cleared before the awaited checks
-            // below.
-            mItems = new ObservableCollection<ContentData>();
+            // below; this refresh fills its own collection, not one a later refresh made.
+            var items = mItems = new ObservableCollection<ContentData>();
             this.mListView.ItemsSource = mItems;
 
             var list = App.Self.DataMngr.GetContents(true, false);
@@ -64,7 +64,7 @@ namespace PelriMex.page.playlist
                     // Only content that this check reports as downloaded and playable is listed.
                     if (await App.Self.DataMngr.IsDownloadAndPlay(item.uuid, false))
                     {
-                        this.mItems.Add(item);
+                        items.Add(item);
                     }
                 }
             } else {

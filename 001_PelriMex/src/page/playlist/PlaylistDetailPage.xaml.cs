@@ -190,6 +190,7 @@ namespace PelriMex.page.playlist
             {
                 // Only the selected row is removed. With no selection, nothing happens.
                 mPlaylist.data.contents.Remove(data);
+                mLabelNoItems.IsVisible = mPlaylist.data.contents.Count == 0;
             }
         }
     }

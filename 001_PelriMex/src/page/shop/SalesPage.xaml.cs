@@ -92,7 +92,7 @@ namespace PelriMex.page.shop
             // 販売リストをWEBから取得する
             TagData tag = null;
             ASalesResponse response = await AApi.Self.Sales(this.mPage, tag, this.mSort, this.mGenre, this.mName);
-            if (response.status == "OK")
+            if (response.status == "OK" && response.data?.packages != null)
             {
                 this.mLabelNoItems.IsVisible = response.data == null || response.data.packages == null || response.data.packages.Count == 0;
                 this.mTotal = response.data.total;

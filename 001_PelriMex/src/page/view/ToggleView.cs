@@ -17,19 +17,19 @@ namespace PelriMex.page.view
         /// Checkedのバインディングを行うためのやつ
         /// </summary>
         public static readonly BindableProperty CheckedProperty =
-            BindableProperty.Create("Checked", typeof(bool), typeof(ToggleView), false, BindingMode.TwoWay);
+            BindableProperty.Create("Checked", typeof(bool), typeof(ToggleView), false, BindingMode.TwoWay, propertyChanged: OnStateChanged);
 
         /// <summary>
         /// CheckedのSourceのバインディングを行うためのやつ
         /// </summary>
         public static readonly BindableProperty CheckedSourceProperty =
-            BindableProperty.Create("CheckedSource", typeof(ImageSource), typeof(ToggleView), null, BindingMode.TwoWay);
+            BindableProperty.Create("CheckedSource", typeof(ImageSource), typeof(ToggleView), null, BindingMode.TwoWay, propertyChanged: OnStateChanged);
 
         /// <summary>
         /// UnCheckedのSourceのバインディングを行うためのやつ
         /// </summary>
         public static readonly BindableProperty UnCheckedSourceProperty =
-            BindableProperty.Create("UnCheckedSource", typeof(ImageSource), typeof(ToggleView), null, BindingMode.TwoWay);
+            BindableProperty.Create("UnCheckedSource", typeof(ImageSource), typeof(ToggleView), null, BindingMode.TwoWay, propertyChanged: OnStateChanged);
 
         /// <summary>
         /// オン/オフ切り替わり時のイベント
@@ -58,9 +58,8 @@ namespace PelriMex.page.view
         /// <param name="e"></param>
         private void TappedCallback(object sender, EventArgs e)
         {
-            // The current state is read from Source, not from Checked; if both sources are the
-            // same or were set after construction, a tap may keep choosing the same branch.
-            if (this.Source == this.UnCheckedSource)
+            // The current state is read from Checked.
+            if (!this.Checked)
             {
                 // Offの時のタップだったとき（Onに変更する）
                 this.Source = this.CheckedSource;
@@ -94,10 +93,17 @@ namespace PelriMex.page.view
             {
                 // With two-way binding this pushes the new state back to the bound source.
                 this.SetValue(CheckedProperty, value);
-                // Source follows Checked only when set through this property; a change coming from
-                // a binding goes through SetValue directly and does not update the image.
                 this.Source = (true == value ? this.CheckedSource : this.UnCheckedSource);
             }
+        }
+
+        /// <summary>
+        /// Source follows Checked and the two sources however they are set (a binding or the layout).
+        /// </summary>
+        private static void OnStateChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var view = (ToggleView)bindable;
+            view.Source = (true == view.Checked ? view.CheckedSource : view.UnCheckedSource);
         }
 
        

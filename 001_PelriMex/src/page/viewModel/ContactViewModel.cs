@@ -34,9 +34,8 @@ namespace PelriMex.page.viewModel
         /// </summary>
         public string title
         {
-            // DateTime.Parse throws on a missing or bad created_at here, unlike StrCreatedAt,
-            // which falls back to a placeholder.
-            get { return DateTime.Parse(contact.created_at).ToString("yyyy年MM月dd日") + " " + contact.type; }
+            // A missing or bad created_at falls back to a placeholder, as in StrCreatedAt.
+            get { return (DateTime.TryParse(contact.created_at, out var date) ? date.ToString("yyyy年MM月dd日") : "XXXX年XX月XX日") + " " + contact.type; }
         }
 
         /// <summary>

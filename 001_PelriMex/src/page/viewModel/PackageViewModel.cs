@@ -79,7 +79,9 @@ namespace PelriMex.page.viewModel
                 this.mIsExpanded = value;
                 if (this.mIsExpanded)
                 {
-                    // package.contents must not be null here, or expanding throws.
+                    // Expanding again replaces the rows. package.contents must not be null here, or
+                    // expanding throws.
+                    this.Clear();
                     if (package.contents.Count > 0)
                     {
                         // コンテンツを展開表示
@@ -97,8 +99,7 @@ namespace PelriMex.page.viewModel
                 }
                 else
                 {
-                    // Expanding twice without collapsing adds the items again; collapsing removes
-                    // them all.
+                    // Collapsing removes them all.
                     this.Clear();
                 }
                 // Raised on every set, including when the value does not change.

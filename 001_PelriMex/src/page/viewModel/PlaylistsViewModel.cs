@@ -54,9 +54,15 @@ namespace PelriMex.page.viewModel
                 this.mIsExpanded = value;
                 if (this.mIsExpanded)
                 {
-                    // Only an empty playlist adds a row; a playlist that has contents stays empty
-                    // when expanded. playlist.data and its contents must not be null.
-                    if (playlist.data.contents.Count <= 0)
+                    // Expanding again replaces the rows. playlist.data and its contents must not be
+                    // null.
+                    this.Clear();
+                    if (playlist.data.contents.Count > 0)
+                    {
+                        foreach (ContentData data in playlist.data.contents)
+                            this.Add(data);
+                    }
+                    else
                     {
                         //アイテムが空だった場合，空アイテムを展開する
                         mContent.IsNoItem = true;
@@ -65,8 +71,7 @@ namespace PelriMex.page.viewModel
                 }
                 else
                 {
-                    // Collapsing removes the placeholder; expanding again while already expanded
-                    // adds it a second time.
+                    // Collapsing removes the rows.
                     this.Clear();
                 }
                 this.OnPropertyChanged(new PropertyChangedEventArgs("IsExpanded"));
