@@ -31,16 +31,16 @@ namespace PelriMex.Droid
             }
         }
 
-        // Builds a local notification from the message's notification part and hands every data
-        // entry to MainActivity as intent extras.
+        // Builds a local notification from the message's notification part (a data-only message
+        // has none) and hands every data entry to MainActivity as intent extras.
         public override void OnMessageReceived(RemoteMessage p0)
         {
             base.OnMessageReceived(p0);
             ALog.Info(@"from:" + p0.From);
-            ALog.Info(@"body:" + p0.GetNotification().Body);
+            ALog.Info(@"body:" + p0.GetNotification()?.Body);
 
             // Notificationï[æèéûÇÃèàóù
-            SendNotification(p0.GetNotification().Title, p0.GetNotification().Body, p0.Data);
+            SendNotification(p0.GetNotification()?.Title, p0.GetNotification()?.Body, p0.Data);
         }
 
         private void SendNotification(string title, string messageBody, System.Collections.Generic.IDictionary<string, string> data)

@@ -79,8 +79,8 @@ namespace PelriMex.Droid
         public static MainActivity Self { get { return c_self; } }
 
 
-        // Only the first instance constructed becomes Self; later instances leave it pointing to
-        // the first one.
+        // The first instance constructed becomes Self; each activity created later takes it over
+        // in OnCreate.
         public MainActivity()
         {
             if (c_self == null)
@@ -96,6 +96,7 @@ namespace PelriMex.Droid
             ToolbarResource = Resource.Layout.Toolbar;
 
             base.OnCreate(savedInstanceState);
+            c_self = this;
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
 
             Rg.Plugins.Popup.Popup.Init(this);
@@ -176,8 +177,8 @@ namespace PelriMex.Droid
                  && page.IsPlaying)
                 {
                     // 再生時間などを取得
-                    int? ci = this.mConnection.GetCurrentIndex();
-                    long? t = this.mConnection.GetTime();
+                    int? ci = this.mConnection?.GetCurrentIndex();
+                    long? t = this.mConnection?.GetTime();
                     if (ci != null)
                     {
                         page.CurrentIndex = (int)ci;
@@ -253,6 +254,8 @@ namespace PelriMex.Droid
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
+            // OnResume reads the link from Intent, so the new intent replaces the old one.
+            Intent = intent;
             if (intent.Data != null)
             {
                 Android.Util.Log.Debug(TAG, "OnNewIntent NewIntent<><><><><><><><><><><><><><><><><><><><><><><><><><><><>" + intent.Data.ToString());
@@ -329,8 +332,9 @@ namespace PelriMex.Droid
                 }
                 return;
             }
-            else if (permissions.Length == 1 && permissions[0] == Manifest.Permission.Camera && grantResults.Length == 1 && grantResults[0] == Permission.Granted)
+            else if (permissions.Length == 1 && permissions[0] == Manifest.Permission.Camera && grantResults.Length == 1)
             {
+                // The scanner's handler takes a denial as well as a grant, so its request completes.
                 PermissionsHandler.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             }
 

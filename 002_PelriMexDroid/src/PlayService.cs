@@ -339,7 +339,7 @@ namespace PelriMex.Droid
         /// <summary>
         /// 定期実行処理
         /// </summary>
-        public async void Loop()
+        public async Task Loop()
         {
             try
             {

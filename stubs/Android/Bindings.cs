@@ -234,7 +234,8 @@ namespace Firebase.Messaging
         internal RemoteMessage(string from, string title, string body, IDictionary<string, string> data)
         {
             From = from;
-            mNotification = title == null && body == null ? null : new Notification { Title = title, Body = body };
+            // No title and no body: a data-only message, without a notification part.
+            mNotification = string.IsNullOrEmpty(title) && string.IsNullOrEmpty(body) ? null : new Notification { Title = title, Body = body };
             Data = data;
         }
         public string From { get; }

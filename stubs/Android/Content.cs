@@ -148,6 +148,8 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; internal set; }
         public long StartOffset => 0;
         public long Length { get; internal set; }
+        /// <summary>The descriptor here holds the asset's path, not an open file, so there is nothing to close.</summary>
+        public void Close() { }
     }
 
     /// <summary>The head's Assets/ folder, as packed into the APK.</summary>

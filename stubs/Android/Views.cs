@@ -214,7 +214,9 @@ namespace Android.Media
             Phone.Print($"audio: playing {System.IO.Path.GetFileName(mPath)} ({seconds:0.0} s)");
             mLooper.Post(() => { if (run == mRun) Completion?.Invoke(this, EventArgs.Empty); }, (long)(seconds * 1000));
         }
-        public virtual void Stop() { mRun++; }
+        public virtual void Stop() { mRun++; Phone.Print($"audio: stopped {System.IO.Path.GetFileName(mPath)}"); }
+        /// <summary>A released player plays no more and raises no events.</summary>
+        public virtual void Release() { mRun++; }
 
         double Duration()
         {

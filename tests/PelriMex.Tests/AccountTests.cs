@@ -150,6 +150,9 @@ namespace PelriMex.Tests
             Until(() => User.fcm_token == token);
             Phone.Command("push お知らせ|新しいコンテンツが追加されました。");
             Phone.WaitFor("notification #100: お知らせ - 新しいコンテンツが追加されました。");
+            Phone.Command("push ||ref=news"); // a data-only message: no notification part
+            Until(() => Regex.Matches(Phone.Console, "notification #100: ").Count == 2);
+            Assert.DoesNotContain("FATAL", Phone.Console);
             Phone.Command("home");
             See("== home screen ==");
             Phone.Command("notify");

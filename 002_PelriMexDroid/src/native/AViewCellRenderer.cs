@@ -18,7 +18,8 @@ namespace PelriMex.Droid.native
             // Rows may be recycled through convertView. The native view and its current background
             // are captured each time so that deselecting can restore them.
             _cellCore = base.GetCellCore(item, convertView, parent, context);
-            _selected = false;
+            // A rebuilt row keeps the selection its list holds, so the next change still toggles it.
+            _selected = item.Parent is ListView list && list.SelectedItem != null && list.SelectedItem == item.BindingContext;
             _unselectedBackground = _cellCore.Background;
             return _cellCore;
         }

@@ -29,23 +29,30 @@ namespace PelriMex.Droid.native
                 // resumed instead.
                 if(_player == null || ! _isPausing)
                 {
+                    // The earlier sound, still playing or kept after its end, is released first.
+                    _player?.Release();
                     _player = new MediaPlayer();
                     // filePath is relative to the APK's assets folder.
                     AssetFileDescriptor fd = MainActivity.Self.Assets.OpenFd(filePath);
                     _player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+                    // The player holds its own reference to the data, so the descriptor is closed.
+                    fd.Close();
                     _player.Prepared += (s, e) =>
                     {
-                        _player.Start();
+                        ((MediaPlayer)s).Start();
                     };
                     _player.Completion += async (s, e) =>
                     {
                         // After playback ends, the player is kept for 3 seconds, then released and
-                        // cleared so the next Play builds a new one; an earlier sound's release may
-                        // find the shared player already released.
+                        // cleared so the next Play builds a new one, unless a later Play has
+                        // already released it and taken its place.
                         await System.Threading.Tasks.Task.Delay(3000);
-                        _player?.Stop();
-                        _player?.Dispose();
-                        _player = null;
+                        if (s == _player)
+                        {
+                            _player.Stop();
+                            _player.Dispose();
+                            _player = null;
+                        }
                     };
                     //Prepare()でMediaPlayerのライフサイクルのPreparedに遷移して
                     // この処理が終わるとPreparedイベントが発行される

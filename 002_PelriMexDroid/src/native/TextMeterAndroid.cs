@@ -10,6 +10,7 @@ namespace PelriMex.Droid.native
     public class TextMeterAndroid : ITextMeter
     {
         private Typeface textTypeface;
+        private string textFontName;
 
         /// <summary>
         /// Returns the pixel height of text wrapped within width. Both width and fontSize are in
@@ -44,10 +45,11 @@ namespace PelriMex.Droid.native
                 return Typeface.Default;
             }
 
-            // First time loading, create font
-            if (this.textTypeface == null)
+            // First time loading, or another font: create font
+            if (this.textTypeface == null || this.textFontName != fontName)
             {
                 this.textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
+                this.textFontName = fontName;
             }
 
             return this.textTypeface;
