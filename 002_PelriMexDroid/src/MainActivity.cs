@@ -79,14 +79,10 @@ namespace PelriMex.Droid
         public static MainActivity Self { get { return c_self; } }
 
 
-        // The first instance constructed becomes Self; each activity created later takes it over
-        // in OnCreate.
+        // Each instance constructed becomes Self, so it never points at a destroyed earlier one.
         public MainActivity()
         {
-            if (c_self == null)
-            {
-                c_self = this;
-            }
+            c_self = this;
         }
 
         protected override void OnCreate(Bundle? savedInstanceState)
@@ -96,7 +92,6 @@ namespace PelriMex.Droid
             ToolbarResource = Resource.Layout.Toolbar;
 
             base.OnCreate(savedInstanceState);
-            c_self = this;
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
 
             Rg.Plugins.Popup.Popup.Init(this);

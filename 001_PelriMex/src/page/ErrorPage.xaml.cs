@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using PelriMex.native;
 using PelriMex.util;
 using Xamarin.Forms;

@@ -94,7 +94,7 @@ namespace PelriMex.page.shop
             ASalesResponse response = await AApi.Self.Sales(this.mPage, tag, this.mSort, this.mGenre, this.mName);
             if (response.status == "OK" && response.data?.packages != null)
             {
-                this.mLabelNoItems.IsVisible = response.data == null || response.data.packages == null || response.data.packages.Count == 0;
+                this.mLabelNoItems.IsVisible = response.data.packages.Count == 0;
                 this.mTotal = response.data.total;
                 foreach (PackageData package in response.data.packages)
                 {
